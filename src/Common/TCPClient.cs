@@ -67,7 +67,6 @@ namespace Common
 
         /// <summary>
         /// Clearing the flag first, then closing the socket, unblocks the read so Join can return.
-        /// Disconnect throws if Connect was never called, because _thread would be null.
         /// </summary>
         public virtual void Disconnect()
         {
@@ -78,7 +77,7 @@ namespace Common
                 _client.Close();
             }
 
-            _thread.Join();
+            _thread?.Join();
 
             OnConnection(ConnectionStates.Disconnected);
         }

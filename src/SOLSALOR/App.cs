@@ -12,7 +12,7 @@ using SOLSALOR.GUI;
 using SOLSALOR.Comm;
 using SOLSALOR.XMLPRC;
 
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 namespace SOLSALOR
 {
@@ -93,6 +93,7 @@ namespace SOLSALOR
             _landaliaVariable = new VariableMonitorPE(_commandClient);
 
             _notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
+            _notifyIcon.ForceCreate(false);
 
             // Must be set before the threads start, otherwise each loop would exit immediately.
             _isThreadsRunning = true;

@@ -26,9 +26,9 @@ namespace SOLSALOR.Etc
                     Data[3] = 1.0;
                 }
 
-                // atan2(|xyz|, w) gives half the rotation angle. For example, w = cos(0.5) gives
-                // 0.5.
-                double result = System.Math.Atan2(
+                // atan2(|xyz|, w) is half the rotation angle, so it is doubled. For example,
+                // w = cos(0.5) gives 1.0.
+                double result = 2.0 * System.Math.Atan2(
                     System.Math.Sqrt(Data[0] * Data[0] + Data[1] * Data[1] + Data[2] * Data[2]),
                     Data[3]
                 );
