@@ -201,10 +201,12 @@ namespace ComputeBox
                 }
                 received.Write(buffer, 0, read);
 
-                var text = Encoding.ASCII.GetString(received.ToArray());
-                if (headerEnd < 0 && (headerEnd = text.IndexOf("\r\n\r\n")) >= 0)
+                // Only the header is searched, and only until it is complete.
+                var text = headerEnd < 0 ? Encoding.ASCII.GetString(received.ToArray()) : string.Empty;
+                var end = text.IndexOf("\r\n\r\n");
+                if (end >= 0)
                 {
-                    headerEnd += 4;
+                    headerEnd = end + 4;
                     var header = text.Substring(0, headerEnd).Split(new[] { "\r\n" }, StringSplitOptions.None)
                         .FirstOrDefault(h => h.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase));
                     length = header == null ? 0 : int.Parse(header.Substring(15).Trim());
