@@ -164,6 +164,8 @@ namespace SOLSALOR
             _requestTerminationComboBox.Set();
             _requestTerminationConnection.Set();
 
+            // The watchdog ends before the monitor stops, so it cannot start it again.
+            _kukarvarHeartBeatThread.Join();
             _landaliaVariable.Stop();
             _commandClient.Disconnect();
 
@@ -396,11 +398,14 @@ namespace SOLSALOR
                 if (!_landaliaVariable.IsRunning)
                 {
                     // Restart sequence: stop, wait 1 second, then start. The state is checked
-                    // again every 5 seconds.
+                    // again every 5 seconds. Exit ends the wait and skips the start.
                     _landaliaVariable.Stop();
 
                     // wait 1 second
-                    Thread.Sleep(TimeSpan.FromSeconds(1));
+                    if (_requestTerminationLANDALIAVar.WaitOne(TimeSpan.FromSeconds(1)))
+                    {
+                        break;
+                    }
 
                     // re-start
                     _landaliaVariable.Start();

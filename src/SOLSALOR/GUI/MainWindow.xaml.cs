@@ -63,12 +63,12 @@ namespace SOLSALOR.GUI
 			// This thread is intended to find a "parent" window, because we need to be always on the top of smartHMI
 			var thread = new Thread(() =>
 			{
-				// Polls once a second until smartHMI is found or the window closes. The window
-				// stays hidden until an owner is set.
+				// Polls once a second until smartHMI has its main window or the window closes. The
+				// window stays hidden until an owner is set.
 				while (true)
 				{
 					var process = System.Array.Find(Process.GetProcesses(), s => s.ProcessName.ToLower().Equals("smarthmi"));
-					if (process != null)
+					if (process != null && process.MainWindowHandle != IntPtr.Zero)
 					{
 						Utils.SmartHMIWindowHandle = process.MainWindowHandle;
 

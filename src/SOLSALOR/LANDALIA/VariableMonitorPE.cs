@@ -60,14 +60,16 @@ namespace SOLSALOR.LANDALIA
 				return;
 			}
 
+			// Set before the thread starts, so a second Start returns at once and a Stop right
+			// after ends the loop.
+			_isRunning = true;
+
 			try
 			{
 				_timerProgState.Start();
 
 				_thread = new Thread(() =>
 				{
-					_isRunning = true;
-
 					var isSomethingHappening = false;
 					var commandNow = DUMMY;
 					while (_isRunning)
