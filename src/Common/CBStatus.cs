@@ -25,33 +25,37 @@ namespace Common
         {
             var connectionMRE = new ManualResetEvent(false);
 
-            // The handler fires on Connected and on ConnectionFailed alike. It is never removed,
-            // so repeated calls add more handlers.
-            ConnectionEvent += (object sender, ConnectionEventArgs c) =>
+            // The handler fires on Connected and on ConnectionFailed alike. It is removed once it
+            // has fired, so repeated calls do not add more handlers.
+            EventHandler<ConnectionEventArgs> onConnection = (object sender, ConnectionEventArgs c) =>
             {
                 connectionMRE.Set();
             };
+            ConnectionEvent += onConnection;
 
             // The 2 s value is the receive timeout; the connect attempt uses its own 2 s timeout.
             Connect(ip.ToString(), 80, TimeSpan.FromSeconds(2.0));
             connectionMRE.WaitOne();
+            ConnectionEvent -= onConnection;
+            connectionMRE.Close();
 
             if (isConnected)
             {
                 var receivingMRE = new ManualResetEvent(false);
                 String message = String.Empty;
 
-                // Only the last non-blank chunk is kept. A reply split across reads leaves just
-                // its final part.
-                ReceiveEvent += (object sender, ReceiveEventArgs r) =>
+                // The chunks are joined, since a reply may come in several reads. It is whole once
+                // the status line has ended.
+                EventHandler<ReceiveEventArgs> onReceive = (object sender, ReceiveEventArgs r) =>
                 {
-                    if (!String.IsNullOrWhiteSpace(r.Message))
-                    {
-                        message = r.Message;
-                    }
+                    message += r.Message;
 
-                    receivingMRE.Set();
+                    if (message.Contains("</status>\r\n"))
+                    {
+                        receivingMRE.Set();
+                    }
                 };
+                ReceiveEvent += onReceive;
 
                 // "Connection: close" makes the box end the stream after replying.
                 var request = $"GET /status.xml HTTP/1.1\r\n"
@@ -64,9 +68,11 @@ namespace Common
 
                 Send(request);
 
-                // Waits at most 2 s for the first chunk of the reply.
+                // Waits at most 2 s for the whole reply.
                 receivingMRE.WaitOne(TimeSpan.FromSeconds(2.0));
                 Disconnect();
+                ReceiveEvent -= onReceive;
+                receivingMRE.Close();
 
                 try
                 {

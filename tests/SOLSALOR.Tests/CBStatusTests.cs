@@ -1,5 +1,9 @@
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Common;
 using ComputeBox;
 using Xunit;
@@ -24,6 +28,34 @@ namespace SOLSALOR.Tests
             finally
             {
                 box.Stop();
+            }
+        }
+
+        [Fact]
+        public void InfosWaitsForABodyThatComesAfterTheHeader()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 80);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    stream.Read(new byte[4096], 0, 4096);
+                    foreach (var part in new[] { "HTTP/1.1 200 OK\r\nConnection: close\r\n\r\n", "<status><computebox><swversion>1.0.7</swversion></computebox></status>\r\n" })
+                    {
+                        stream.Write(Encoding.ASCII.GetBytes(part), 0, part.Length);
+                        Thread.Sleep(200);
+                    }
+                }
+            });
+            try
+            {
+                Assert.Equal("1.0.7", new CBStatus().Infos(IPAddress.Loopback).Item1);
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
 
