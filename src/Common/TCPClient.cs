@@ -122,9 +122,6 @@ namespace Common
             while (_isEnable)
             {
                 // A new TcpClient is made on each attempt, because a closed one cannot reconnect.
-                // The socket of the one before it is closed first; closing the socket alone keeps
-                // isConnected readable.
-                _client.Client?.Close();
                 _client = new TcpClient();
                 try
                 {
@@ -174,11 +171,11 @@ namespace Common
                 {
                     Thread.Sleep(TimeSpan.FromSeconds(1.0));
                 }
-            }
 
-            // A connect that succeeds after Disconnect cleared the flag, or a failed attempt, leaves
-            // its socket to close here.
-            _client.Client?.Close();
+                // Each attempt closes its socket, also a failed one or one that connected after
+                // Disconnect cleared the flag. Closing the socket alone keeps isConnected readable.
+                _client.Client?.Close();
+            }
         }
     }
 }
