@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 using SOLSALOR.LANDALIA;
 using SOLSALOR.GUI;
 using SOLSALOR.Comm;
-using SOLSALOR.XMLPRC;
+using SOLSALOR.XMLRPC;
 
 using H.NotifyIcon;
 

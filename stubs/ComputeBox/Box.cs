@@ -16,7 +16,7 @@ namespace ComputeBox
     public class Box
     {
         /// <summary>
-        /// The methods of XMLPRC/XmlRpcFunctions.cs. Those not handled below are commands that answer 0.
+        /// The methods of XMLRPC/XmlRpcFunctions.cs. Those not handled below are commands that answer 0.
         /// </summary>
         private static readonly string[] METHODS =
         {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using ComputeBox;
 using SOLSALOR.Comm;
-using SOLSALOR.XMLPRC;
+using SOLSALOR.XMLRPC;
 using Xunit;
 
 namespace SOLSALOR.Tests

@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using CookComputing.XmlRpc;
 using SOLSALOR.Comm;
 
-namespace SOLSALOR.XMLPRC
+namespace SOLSALOR.XMLRPC
 {
     /// <summary>
     /// Sends each command to the box as one XML-RPC call and raises its response. Every call makes

@@ -1,7 +1,7 @@
 using System;
 using CookComputing.XmlRpc;
 
-namespace SOLSALOR.XMLPRC
+namespace SOLSALOR.XMLRPC
 {
     public struct XMLRPCResponsePathRecordStop
     {
