@@ -36,7 +36,7 @@ namespace SOLSALOR
 
         ManualResetEvent _requestTerminationLANDALIAVar = new ManualResetEvent(false);
 
-        ManualResetEvent _requestTerminationComboBox = new ManualResetEvent(false);
+        ManualResetEvent _requestTerminationComputeBox = new ManualResetEvent(false);
 
         ManualResetEvent _requestTerminationConnection = new ManualResetEvent(false);
 
@@ -47,12 +47,12 @@ namespace SOLSALOR
         /// <summary>
         /// Thread for periodically checking if there is any connecting driver box and fetching device information.
         /// </summary>
-        Thread _comboboxHeartBeatThread;
+        Thread _computeBoxHeartBeatThread;
 
         /// <summary>
         /// Thread for checking if the monitoring thread is still running or not, and restarting it if necessary.
         /// </summary>
-        Thread _kukarvarHeartBeatThread;
+        Thread _landaliaHeartBeatThread;
 
         /// <summary>
         /// Thread for checking TCP client connection status and program running status regularly.
@@ -98,13 +98,13 @@ namespace SOLSALOR
             // Must be set before the threads start, otherwise each loop would exit immediately.
             _isThreadsRunning = true;
 
-            // CreateWorkspace and configure threads
-            _comboboxHeartBeatThread = new Thread(comboBoxHeartBeat);
-            _kukarvarHeartBeatThread = new Thread(landaliaHeartBeat);
+            // Create and configure threads
+            _computeBoxHeartBeatThread = new Thread(computeBoxHeartBeat);
+            _landaliaHeartBeatThread = new Thread(landaliaHeartBeat);
             _connectionHeartBeatThread = new Thread(connectionHeartBeat);
 
-            _comboboxHeartBeatThread.Start();
-            _kukarvarHeartBeatThread.Start();
+            _computeBoxHeartBeatThread.Start();
+            _landaliaHeartBeatThread.Start();
             _connectionHeartBeatThread.Start();
 
 
@@ -129,7 +129,7 @@ namespace SOLSALOR
                 {
                     // The robot program is reached on port 49253 at the same address as the driver
                     // box. A successful connect then triggers RobotConfig through ConnectionEvent.
-                    _wrProgramRunningClient.Connect(_commandClient.CurrentAddress.ToString(), 49253, default(TimeSpan));
+                    _wrProgramRunningClient.Connect(_commandClient.CurrentAddress.ToString(), Globals.WR_TRIGGER_PORT);
                 }
                 else
                 {
@@ -161,11 +161,11 @@ namespace SOLSALOR
             _isThreadsRunning = false;
 
             _requestTerminationLANDALIAVar.Set();
-            _requestTerminationComboBox.Set();
+            _requestTerminationComputeBox.Set();
             _requestTerminationConnection.Set();
 
             // The watchdog ends before the monitor stops, so it cannot start it again.
-            _kukarvarHeartBeatThread.Join();
+            _landaliaHeartBeatThread.Join();
             _landaliaVariable.Stop();
             _commandClient.Disconnect();
 
@@ -210,28 +210,28 @@ namespace SOLSALOR
         /// <summary>
         /// Cyclically check if there is any driver box connecting, and fetching the device information.
         /// </summary>
-        private void comboBoxHeartBeat()
+        private void computeBoxHeartBeat()
         {
             String configPath = Common.Constants.ConfigPath;
 
             var settings = new JsonSerializerSettings();
             settings.Converters.Add(new Etc.IPAddressConverter());
 
-            bool venteredOnce = false;
+            bool enteredOnce = false;
             uint badRequestFromCB = 0;
 
             while (_isThreadsRunning)
             {
                 // Cyclically wait
-                if (!venteredOnce)
+                if (!enteredOnce)
                 {
                     // The first pass skips the wait so the menu is filled right at startup. Later
                     // passes run about every 5 seconds, or stop early when exit signals the event.
-                    venteredOnce = true;
+                    enteredOnce = true;
                 }
                 else
                 {
-                    _requestTerminationComboBox.WaitOne(TimeSpan.FromSeconds(5));
+                    _requestTerminationComputeBox.WaitOne(TimeSpan.FromSeconds(5));
                 }
 
                 // Read ip config
@@ -268,7 +268,7 @@ namespace SOLSALOR
 
                         // Wait about 1~2 sec.
                         DateTime updatedTime = DateTime.Now;
-                        _commandClient.Connect(config.cb.ip.ToString(), 41414);
+                        _commandClient.Connect(config.cb.ip.ToString(), Globals.CE_CMD_PORT);
                         // Polls for up to 2 seconds for the connection to come up.
                         while (!_commandClient.IsConnected && (DateTime.Now - updatedTime).TotalSeconds < 2)
                         {
