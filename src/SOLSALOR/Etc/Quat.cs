@@ -28,8 +28,8 @@ namespace SOLSALOR.Etc
 
                 // atan2(|xyz|, w) is half the rotation angle, so it is doubled. For example,
                 // w = cos(0.5) gives 1.0.
-                double result = 2.0 * System.Math.Atan2(
-                    System.Math.Sqrt(Data[0] * Data[0] + Data[1] * Data[1] + Data[2] * Data[2]),
+                double result = 2.0 * Math.Atan2(
+                    Math.Sqrt(Data[0] * Data[0] + Data[1] * Data[1] + Data[2] * Data[2]),
                     Data[3]
                 );
                 if (result > Math.PI)
@@ -86,22 +86,22 @@ namespace SOLSALOR.Etc
             double pitchInRadians = ry * deg2rad;
             double yawInRadians = rz * deg2rad;
 
-            double cycx = Math.Cos(yawInRadians * 0.5);
-            double sycx = Math.Sin(yawInRadians * 0.5);
+            double cosYaw = Math.Cos(yawInRadians * 0.5);
+            double sinYaw = Math.Sin(yawInRadians * 0.5);
 
-            double cxcx = Math.Cos(rollInRadians * 0.5);
-            double sxcx = Math.Sin(rollInRadians * 0.5);
+            double cosRoll = Math.Cos(rollInRadians * 0.5);
+            double sinRoll = Math.Sin(rollInRadians * 0.5);
 
-            double cycz = Math.Cos(pitchInRadians * 0.5);
-            double sycz = Math.Sin(pitchInRadians * 0.5);
+            double cosPitch = Math.Cos(pitchInRadians * 0.5);
+            double sinPitch = Math.Sin(pitchInRadians * 0.5);
 
             var q = new Quat();
 
             // The scalar part is written to Data[3], matching the layout Angle and RotVect read.
-            q.Data[3] = cycx * cxcx * cycz + sycx * sxcx * sycz;
-            q.Data[0] = cycx * sxcx * cycz - sycx * cxcx * sycz;
-            q.Data[1] = cycx * cxcx * sycz + sycx * sxcx * cycz;
-            q.Data[2] = sycx * cxcx * cycz - cycx * sxcx * sycz;
+            q.Data[3] = cosYaw * cosRoll * cosPitch + sinYaw * sinRoll * sinPitch;
+            q.Data[0] = cosYaw * sinRoll * cosPitch - sinYaw * cosRoll * sinPitch;
+            q.Data[1] = cosYaw * cosRoll * sinPitch + sinYaw * sinRoll * cosPitch;
+            q.Data[2] = sinYaw * cosRoll * cosPitch - cosYaw * sinRoll * sinPitch;
 
             return q;
         }
