@@ -269,7 +269,7 @@ namespace SOLSALOR.LANDALIA
 		}
 
 		// From Euler angles to axis-angle
-		protected void convertRotationForma(ref double[] array)
+		protected void convertRotationFormat(ref double[] array)
 		{
 			var q = Etc.Quat.FromEulerAnglesDeg(array[3], array[4], array[5]);
 			var v = q.RotVect;
@@ -285,7 +285,7 @@ namespace SOLSALOR.LANDALIA
 			{
 				var tc = new TCPConfiguration();
 				fillArrayWithLandaliaAxes(ref tc.Offset, TCP_OFFSET + ".");
-				convertRotationForma(ref tc.Offset);
+				convertRotationFormat(ref tc.Offset);
 				_commandClient.SendCommand(tc);
 			}
 			catch (Exception e)
@@ -302,10 +302,10 @@ namespace SOLSALOR.LANDALIA
 				fillArrayWithLandaliaAxes(ref l.Abs, LIMIT_PARAM + ".USE_ABS.");
 
 				fillArrayWithLandaliaAxes(ref l.Frame, LIMIT_PARAM + ".FRAME_MOD.");
-				convertRotationForma(ref l.Frame);
+				convertRotationFormat(ref l.Frame);
 
 				// Any frame type other than "#BASE", including an empty read, selects frame 1.
-				l.FrameID = (byte) (showVariable(LIMIT_PARAM + ".FRAME_TYPE").Equals("#BASE") ? 0 : 1);
+				l.FrameID = showVariable(LIMIT_PARAM + ".FRAME_TYPE").Equals("#BASE") ? 0 : 1;
 
 				fillArrayWithLandaliaAxes(ref l.Limits, LIMIT_PARAM + ".LIMIT.");
 				// Elements 6 and 7 carry the force and torque magnitude limits after the six axes.
@@ -357,7 +357,7 @@ namespace SOLSALOR.LANDALIA
 				var f = new FTControl();
 				fillArrayWithLandaliaAxes(ref f.ForceTorque, FT_PARAM + ".FT.");
 				fillArrayWithLandaliaAxes(ref f.FrameModifier, FT_PARAM + ".FRAME_MOD.");
-				convertRotationForma(ref f.FrameModifier);
+				convertRotationFormat(ref f.FrameModifier);
 
 				fillArrayWithLandaliaAxes(ref f.ProportionalGain, FT_PARAM + ".P_GAIN.");
 				fillArrayWithLandaliaAxes(ref f.IntegralGain, FT_PARAM + ".I_GAIN.");

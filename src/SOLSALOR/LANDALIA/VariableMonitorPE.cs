@@ -78,7 +78,7 @@ namespace SOLSALOR.LANDALIA
 
 						// A command is sent only on a change of value. Writing DUMMY back lets the
 						// robot program issue the same command again.
-						var sendCopmmand = false;
+						var isCommandToSend = false;
 						if (_isProgActive)
 						{
 							isSomethingHappening = true;
@@ -90,7 +90,7 @@ namespace SOLSALOR.LANDALIA
 								// DUMMY without sending anything.
 								if (!command.Equals(DUMMY))
 								{
-									sendCopmmand = true;
+									isCommandToSend = true;
 									setVariable<string>(COMMAND, DUMMY);
 								}
 
@@ -99,7 +99,7 @@ namespace SOLSALOR.LANDALIA
 						}
 						else if (isSomethingHappening)
 						{
-							sendCopmmand = true;
+							isCommandToSend = true;
 							isSomethingHappening = false;
 							commandNow = NONE;
 							setVariable<string>(COMMAND, NONE);
@@ -107,7 +107,7 @@ namespace SOLSALOR.LANDALIA
 
 
 						// send
-						if (sendCopmmand)
+						if (isCommandToSend)
 						{
 							sendCommand(commandNow, isSomethingHappening);
 						}
