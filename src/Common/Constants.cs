@@ -42,9 +42,7 @@ namespace Common
         {
             get
             {
-                // ProgramDataFolderPath is passed twice. Because it is absolute, Path.Combine
-                // keeps only the last rooted part, so the result is folder plus config.json.
-                return Path.Combine(ProgramDataFolderPath, ProgramDataFolderPath, CONFIG_FILENAME);
+                return Path.Combine(ProgramDataFolderPath, CONFIG_FILENAME);
             }
         }
 

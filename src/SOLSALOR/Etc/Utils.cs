@@ -20,7 +20,7 @@ namespace SOLSALOR.Etc
         public static void ShowMessageBox(string text)
         {
             // 0x30 is MB_ICONWARNING with a single OK button.
-            MessageBox(SmartHMIWindowHandle, text, "EvnoNia", 0x30);
+            MessageBox(SmartHMIWindowHandle, text, Common.Constants.GUI_TITLE, 0x30);
         }
 
         public static void SetFocusToSmartHMI()
